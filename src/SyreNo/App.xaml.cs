@@ -1,11 +1,11 @@
 using System.Windows;
 
-namespace Ashita_Login
+namespace SyreNo
 {
     /// <summary>
     /// Empty application class; all behaviour lives in the windows.
     /// </summary>
-    public class App : Application
+    public partial class App : Application
     {
     }
 
