@@ -63,13 +63,12 @@ namespace SyreNo
         }
 
         /// <summary>
-        /// This relative path resolves against the working directory, while serverIp.json is
-        /// anchored to the executable's folder. A missing file or a JSON null leaves the list
-        /// empty.
+        /// The file sits beside the executable, as serverIp.json does, whatever the working
+        /// directory. A missing file or a JSON null leaves the list empty.
         /// </summary>
         private void LoadAccounts()
         {
-            string filePath = "accounts.json";
+            string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "accounts.json");
             if (File.Exists(filePath))
             {
                 var json = File.ReadAllText(filePath);
@@ -164,6 +163,7 @@ namespace SyreNo
                     return;
                 }
 
+                SaveServerIp();
                 UpdateDalamudIni(username, password, ServerIp);
                 RunAshitaCli();
             }
@@ -239,7 +239,7 @@ namespace SyreNo
         /// </summary>
         private void SaveAccounts()
         {
-            string filePath = "accounts.json";
+            string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "accounts.json");
             var json = JsonSerializer.Serialize(Accounts.ToList());
             File.WriteAllText(filePath, json);
         }
