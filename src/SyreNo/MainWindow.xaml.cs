@@ -130,7 +130,7 @@ namespace SyreNo
             {
                 var processInfo = new ProcessStartInfo
                 {
-                    FileName = @"c:\SytaRo\Ashita4\ashita-cli.exe",
+                    FileName = parentParentPath + @"\Ashita4\ashita-cli.exe",
                     Arguments = "Dalamud.ini",
                     WorkingDirectory = parentParentPath + @"\Ashita4",
                     UseShellExecute = true,
@@ -180,7 +180,7 @@ namespace SyreNo
         private void btnCreateLogin_Click(object sender, RoutedEventArgs e)
         {
             var exedirectory = Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory)?.Parent;
-            string tooldirectory = Path.Combine(@"c:\SytaRo\Ashita4\bootloader\pol.exe");
+            string tooldirectory = Path.Combine(exedirectory.FullName, @"Ashita4\bootloader\pol.exe");
 
             try
             {
