@@ -256,7 +256,7 @@ namespace SyreNo
             try
             {
                 this.IsEnabled = false;
-                Process process = new Process();
+                using Process process = new Process();
                 process.StartInfo.FileName = secondProgramPath;
                 process.StartInfo.UseShellExecute = true;
                 process.StartInfo.Verb = "runas";
@@ -281,7 +281,7 @@ namespace SyreNo
             try
             {
                 this.IsEnabled = false;
-                Process process = new Process();
+                using Process process = new Process();
                 process.StartInfo.FileName = secondProgramPath;
                 process.StartInfo.UseShellExecute = true;
                 process.StartInfo.Verb = "runas";
@@ -306,7 +306,7 @@ namespace SyreNo
             try
             {
                 this.IsEnabled = false;
-                Process process = new Process();
+                using Process process = new Process();
                 process.StartInfo.FileName = secondProgramPath;
                 process.StartInfo.UseShellExecute = true;
                 process.StartInfo.Verb = "runas";
