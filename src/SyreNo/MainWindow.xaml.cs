@@ -221,7 +221,7 @@ namespace SyreNo
                 {
                     if (lines[i].StartsWith("command ="))
                     {
-                        lines[i] = $"command = --server {serverIp} --user {username} --password {password}";
+                        lines[i] = $"command = --server {serverIp} --user {username} --password \"{password}\"";
                         break;
                     }
                 }
