@@ -124,7 +124,7 @@ namespace SyreNo
         private void RunAshitaCli()
         {
             var parentParentDirectory = Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory)?.Parent;
-            string parentParentPath = Path.Combine(parentParentDirectory.FullName);
+            string parentParentPath = parentParentDirectory.FullName;
 
             try
             {
