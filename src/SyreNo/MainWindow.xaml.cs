@@ -179,14 +179,14 @@ namespace SyreNo
         /// </summary>
         private void btnCreateLogin_Click(object sender, RoutedEventArgs e)
         {
-            var exedirectory = Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory)?.Parent;
-            string tooldirectory = Path.Combine(exedirectory.FullName, @"Ashita4\bootloader\pol.exe");
+            var parentParentDirectory = Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory)?.Parent;
+            string bootloaderPath = Path.Combine(parentParentDirectory.FullName, @"Ashita4\bootloader\pol.exe");
 
             try
             {
                 var processInfo = new ProcessStartInfo
                 {
-                    FileName = tooldirectory,
+                    FileName = bootloaderPath,
                     ArgumentList = { "--server", ServerIp ?? string.Empty },
                     UseShellExecute = true
                 };
